@@ -1,0 +1,22 @@
+using UnityEngine;
+namespace Assets.Script
+{
+    public class FaceToCamera : MonoBehaviour
+    {
+        public Vector3 Normal = new Vector3(0, 1, 0);
+        Camera m_Camera;
+        Quaternion direction;
+        void Start()
+        {
+            // Rotation taking local up onto Normal, applied after the camera's rotation every
+            // frame.
+            direction = Quaternion.FromToRotation(new Vector3(0, 1, 0), Normal); ;
+            m_Camera = Camera.main;
+        }
+
+        private void Update()
+        {
+            transform.rotation = m_Camera.transform.rotation*direction;
+        }
+    }
+}
