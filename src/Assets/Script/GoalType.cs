@@ -1,0 +1,9 @@
+namespace Assets.Script
+{
+    public enum GoalType
+    {
+        None,
+        Build,
+        Interact
+    }
+}

@@ -1,0 +1,5 @@
+public enum OperationMode
+{
+    None,
+    Building
+}
