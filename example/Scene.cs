@@ -20,11 +20,14 @@ public static class Scene
     {
         Resources.Add("Tree", PlantedTree());
         Resources.Add("FishingRod", Place("FishingRod", LocationType.FishingRod, 2, new Resource { Fish = 2 }));
-        Resources.Add("Table", Place("Table", LocationType.Table, 2, new Resource()));
+        var table = Place("Table", LocationType.Table, 2, new Resource()).GetComponent<Location>();
+        table.AutoContinueInteract = false;
+        table.InteractLimit = false;
+        Resources.Add("Table", table.gameObject);
         Resources.Add("Bed", Place("Bed", LocationType.Default, 3, new Resource { Hp = 20 }));
         Resources.Add("Raft", Raft());
         Resources.Add("BuildingPlanEffect", new GameObject("BuildingPlanEffect"));
-        Resources.Add("baby", PirateObject("baby", Vector3.zero));
+        Resources.Add("baby", PirateObject("baby", new Vector3(2, 4, 2)));
         for (var i = 0; i < 3; i++)
         {
             Resources.Add("CharacterHeadTexture/head" + i, new Sprite { name = "head" + i });

@@ -193,9 +193,9 @@ public class Main : MonoBehaviour
                         BuildingBuilding.GetComponent<Location>().PreviewHide();
                         return;
                     }
-                    else if(InputManager.GetMouseRaycastHit("Building", out hit))
+                    else if(InputManager.GetMouseRaycastHit("Building", out RaycastHit buildingHit))
                     {
-                        if(hit.transform.gameObject != BuildingBuilding)
+                        if(buildingHit.transform.gameObject != BuildingBuilding)
                         {
                             BuildingBuilding.GetComponent<Location>().PreviewHide();
                             return;
