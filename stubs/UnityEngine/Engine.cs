@@ -32,11 +32,7 @@ namespace UnityEngine
             }
             foreach (var b in behaviours) Scene.Send(b, "Update");
             foreach (var b in behaviours) Scene.Send(b, "OnDrawGizmos");
-            foreach (var c in Scene.coroutines.ToList())
-            {
-                if (c.owner == null) Scene.coroutines.Remove(c);
-                else if (c.Due && c.owner.gameObject.activeInHierarchy) c.Step();
-            }
+            foreach (var c in Scene.coroutines.ToList().Where(c => c.Due && c.owner.gameObject.activeInHierarchy)) c.Step();
             foreach (var g in Scene.pendingDestroy.ToList()) Scene.Kill(g);
             Scene.pendingDestroy.Clear();
             Input.EndFrame();
