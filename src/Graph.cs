@@ -178,14 +178,20 @@ public class Graph
 		{
 			var xx = checkX[i];
 			var zz = checkZ[i];
-			if (!IsWalkable(xx, zz))
+			if (!CheckIndexValid(xx, zz) || !IsWalkable(xx, zz))
 			{
 				Log.Debug("Check walkable false {0}", GetNodeIndex(xx, zz));
 				continue;
 			}
 
 			var p = GetNodePos(GetNodeIndex(xx, zz));
-			var weight = GetPath(from, p).TotalWeight;
+			var path = GetPath(from, p);
+			// A cell that no path reaches is skipped, unless the walk starts on it.
+			if (path.WayPoints.Count == 0 && Vector3ToNodeId(from) != GetNodeIndex(xx, zz))
+			{
+				continue;
+			}
+			var weight = path.TotalWeight;
 			if (weight < value)
 			{
 				value = weight;
@@ -373,7 +379,7 @@ public class Graph
 			var xx = checkX[i];
 			var zz = checkZ[i];
 			var index = GetNodeIndex(xx, zz);
-			if (index < 0 || index >= Nodes.Length)
+			if (!CheckIndexValid(xx, zz))
 			{
 				continue;
 			}
@@ -398,7 +404,7 @@ public class Graph
 			var xx = checkX[i];
 			var zz = checkZ[i];
 			var index = GetNodeIndex(xx, zz);
-			if (index < 0 || index >= Nodes.Length)
+			if (!CheckIndexValid(xx, zz))
 			{
 				continue;
 			}

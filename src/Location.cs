@@ -108,7 +108,7 @@ public class Location : MonoBehaviour
         // A fishing spot removes every active land object standing on its own node.
         if (gameObject.name.Contains("FishingRod"))
         {
-            foreach (var item in Resources.FindObjectsOfTypeAll(typeof(GameObject)))
+            foreach (var item in FindObjectsOfType(typeof(GameObject)))
             {
                 var obj = item as GameObject;
                 if(!obj.activeSelf)
@@ -175,7 +175,7 @@ public class Location : MonoBehaviour
                 return;
             }
         }
-        gameObject.GetComponentInChildren<Animator>().SetBool("IsActive", true);
+        gameObject.GetComponentInChildren<Animator>().SetBool("IsActive", false);
 
         // A table also feeds the pirate: an orange first, a fish only when no oranges remain.
         if (gameObject.name.Contains("Table"))
@@ -200,10 +200,9 @@ public class Location : MonoBehaviour
     void RetriveRes()
     {
         Resource gainRes = GainRes;
-        if (StageTime.Length > 0)
+        if (StageTime.Length > 0 && CurStage > 0)
         {
-            // CurStage-1 is the last stage shown, so this needs Grow to have shown at least one
-            // stage.
+            // CurStage-1 is the last stage shown; before Grow shows the first, GainRes is paid.
             gainRes = StageGainRes[CurStage-1];
         }
 
@@ -224,7 +223,7 @@ public class Location : MonoBehaviour
     /// </summary>
     public void StopInteracting()
     {
-        State = LocationState.Done;
+        State = State == LocationState.Building ? LocationState.Pending : LocationState.Done;
         if(gameObject.GetComponentInChildren<Animator>() != null)
         {
             gameObject.GetComponentInChildren<Animator>().SetBool("IsActive", false);

@@ -349,6 +349,12 @@ public class Main : MonoBehaviour
                 break;
         }
 
+        // A preview left from an earlier choice goes with its effect.
+        if (OperationMode == OperationMode.Building)
+        {
+            Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
+            Destroy(BuildingBuilding);
+        }
         BuildingBuilding = Instantiate(Resources.Load<GameObject>(path));
         BuildingBuilding.GetComponentInChildren<Location>().BuildingEffect = Instantiate(Resources.Load<GameObject>("BuildingPlanEffect"));
         BuildingBuilding.GetComponentInChildren<Location>().BuildingEffect.SetActive(false);

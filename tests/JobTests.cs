@@ -19,6 +19,8 @@ public class JobTests : GameTest
         Assert.Same(Graph, GameObject.Find("DebugShow").GetComponent<DebugShow>().g);
         Assert.Same(Main.NormalCursor, Cursor.current);
         Assert.Equal(3, Main.CharacterTex.Length);
+        At(0, 4).transform.position = new Vector3(0, 5, 4);
+        Assert.Equal(Tag.Building, (Tag)MapGenerator.Generate().Graph.GetNodeTag(Graph.Vector3ToNodeId(new Vector3(0, 4, 4))));
     }
 
     [Fact]
@@ -30,6 +32,10 @@ public class JobTests : GameTest
         Assert.False(Main.BuildingBuilding.activeSelf);
         Assert.True(Main.menu[1].Highlight.activeSelf);
         Assert.False(Main.menu[0].Highlight.activeSelf);
+        var preview = Main.BuildingBuilding;
+        var effect = preview.GetComponent<Location>().BuildingEffect;
+        Do("send Main ClickButton 2");
+        Assert.True(preview == null && effect == null);
     }
 
     [Fact]
@@ -75,13 +81,14 @@ public class JobTests : GameTest
     [Fact]
     public void PiratesBuildWhatWasPlaced()
     {
-        var rod = Place(1, 2, 2);
+        var rod = Place(1, 0, 0);
         Assert.Equal(LocationState.Pending, rod.State);
         Assert.True(Until(() => rod.State == LocationState.Building));
         Assert.Contains(Find<Pirate>(), p => p.transform.position.ToString() == rod.transform.position.ToString());
         Assert.True(Until(() => rod.State == LocationState.Done));
         Assert.Null(rod.BuildingEffect);
         Assert.DoesNotContain(Find<Location>(), l => l.name == "Land" && l.transform.position.ToString() == rod.transform.position.ToString());
+        Assert.True(Resources.Load<GameObject>("Raft") != null);
     }
 
     [Fact]
@@ -202,6 +209,13 @@ public class JobTests : GameTest
         Assert.NotEqual(start.ToString(), pirate.transform.position.ToString());
         Assert.True(Until(() => pirate.GetComponentInChildren<Animator>().Parameters["Speed"] is 0f));
         Assert.Equal(Tag.Land, Main.map.GetPosTag(pirate.transform.position));
+        var island = Main.map;
+        Main.map = new Map(new Graph(Graph.CellXNum, Graph.CellZNum, Graph.InitialPos) { Bounds = Graph.Bounds });
+        Do("wait 10");
+        Main.map = island;
+        var stranded = pirate.transform.position;
+        Do("wait 1");
+        Assert.NotEqual(stranded.ToString(), pirate.transform.position.ToString());
     }
 
     [Fact]
@@ -261,5 +275,10 @@ public class JobTests : GameTest
         Do("mouse 2 2", "up");
         Assert.True(Until(() => Items.OrangeCount == 2));
         Assert.Equal(0, Items.WoodCount - 10 + 2);
+        var sapling = Place(0, 1, 3);
+        sapling.StageTime = new[] { 30f, 8f };
+        Assert.True(Until(() => sapling.State == LocationState.Done));
+        Do("mouse 1 3", "up");
+        Assert.True(Until(() => sapling.InteractCount == 2));
     }
 }

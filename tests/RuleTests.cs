@@ -6,13 +6,13 @@ using Xunit;
 /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
 public class GraphTests
 {
-    /// <summary>A 3 by 3 grid at the origin, all walkable but water in the middle, linked as the map links it.</summary>
-    static Graph Pond()
+    /// <summary>A 3 by 3 grid at the origin, all walkable but the given water cells, linked as the map links it.</summary>
+    static Graph Grid(params int[] water)
     {
         var graph = new Graph(3, 3, Vector3.zero);
         for (var i = 0; i < graph.Nodes.Length; i++)
         {
-            graph.SetNodeTag(i, (int)(i == 4 ? Tag.Water : Tag.Land));
+            graph.SetNodeTag(i, (int)(water.Contains(i) ? Tag.Water : Tag.Land));
         }
         MapGenerator.RefreshTagLink(graph);
         return graph;
@@ -21,7 +21,7 @@ public class GraphTests
     [Fact]
     public void PathsGoAroundWaterAndAnUnreachableCellGivesAnEmptyPath()
     {
-        var graph = Pond();
+        var graph = Grid(4);
         var path = graph.GetPath(new Vector3(0, 0, 0), new Vector3(2, 0, 2));
         Assert.Equal(new Vector3(2, 0, 2).ToString(), path.WayPoints.Last().ToString());
         Assert.DoesNotContain(path.WayPoints, p => graph.Vector3ToNodeId(p) == 4);
@@ -34,7 +34,7 @@ public class GraphTests
     [Fact]
     public void NearestWalkablePositionsAndNearNodes()
     {
-        var graph = Pond();
+        var graph = Grid(4);
         Assert.True(graph.GetNearestWalkablePosition(Vector3.zero, new Vector3(1, 0, 1), out var beside));
         Assert.Equal(new Vector3(1, 0, 0).ToString(), beside.ToString());
         Assert.True(graph.GetNearestWalkablePosition(Vector3.zero, new Vector3(2.2f, 0, 0), out var exact));
@@ -43,12 +43,19 @@ public class GraphTests
         Assert.False(graph.HasNearNode(n => n.Tag == (int)Tag.Water, new Vector3(0, 0, 0)));
         Assert.Equal(new Vector3(1, 0, 1).ToString(), graph.GetNearNode(n => n.Tag == (int)Tag.Water, new Vector3(1, 0, 2)).ToString());
         Assert.Equal(Vector3.zero.ToString(), graph.GetNearNode(n => n.Tag == (int)Tag.Water, new Vector3(0, 0, 0)).ToString());
+        var split = Grid(1, 4, 7);
+        Assert.True(split.GetNearestWalkablePosition(Vector3.zero, new Vector3(1, 0, 1), out var reachable));
+        Assert.Equal(new Vector3(0, 0, 1).ToString(), reachable.ToString());
+        var edge = Grid(0, 3, 6, 4);
+        Assert.False(edge.GetNearestWalkablePosition(new Vector3(2, 0, 2), new Vector3(0, 0, 1), out _));
+        Assert.False(edge.HasNearNode(n => n.Tag == (int)Tag.Land, new Vector3(0, 0, 1)));
+        Assert.Equal(Vector3.zero.ToString(), edge.GetNearNode(n => n.Tag == (int)Tag.Land, new Vector3(0, 0, 1)).ToString());
     }
 
     [Fact]
     public void TheGridEndsHalfACellOutAndOffGridCellsReadAsWater()
     {
-        var graph = Pond();
+        var graph = Grid(4);
         Assert.True(graph.IsInGraph(new Vector3(-0.49f, 0, 2.49f)));
         Assert.False(graph.IsInGraph(new Vector3(-0.5f, 0, 1)));
         Assert.False(graph.IsInGraph(new Vector3(1, 0, 2.5f)));
@@ -127,6 +134,18 @@ public class RuleTests : GameTest
         Assert.Equal(false, pirate.GetComponentInChildren<Animator>().Parameters["IsTreeing"]);
         Do("wait 3");
         Assert.Equal(0, Items.WoodCount);
+    }
+
+    [Fact]
+    public void APirateThatDiesBuildingLeavesTheSiteToBeBuilt()
+    {
+        var rod = Place(1, 2, 2);
+        Assert.True(Until(() => rod.State == LocationState.Building));
+        rod.InteractingPirate.Hp = 0;
+        Do("wait 0.02");
+        Assert.Equal(LocationState.Pending, rod.State);
+        Assert.True(Until(() => rod.State == LocationState.Done));
+        Assert.Null(rod.BuildingEffect);
     }
 
     [Fact]

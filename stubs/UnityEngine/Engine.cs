@@ -127,9 +127,6 @@ namespace UnityEngine
             var folder = path.TrimEnd('/') + "/";
             return assets.Where(a => a.Key.StartsWith(folder)).Select(a => a.Value).OfType<T>().ToArray();
         }
-
-        /// <summary>The scene's objects of that type, inactive ones too.</summary>
-        public static Object[] FindObjectsOfTypeAll(Type type) => Scene.Find(type, false).ToArray();
     }
 
     public static class Debug

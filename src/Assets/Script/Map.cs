@@ -18,7 +18,7 @@ namespace Assets.Script
 
         public void AddLand(int nodeId, Location land)
         {
-            nodeIdToLocation[nodeId] = land;
+            nodeIdToLand[nodeId] = land;
             land.NodeId = nodeId;
         }
 

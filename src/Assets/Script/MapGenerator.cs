@@ -57,6 +57,7 @@ namespace Assets.Script
 					var bounds = filter.sharedMesh.bounds;
 					var matrix = filter.gameObject.transform.localToWorldMatrix;
 					var b = new Bounds(matrix.MultiplyPoint(bounds.center), matrix.MultiplyVector(bounds.size));
+					nodePos.y = b.center.y;
 					if (b.Contains(nodePos))
 					{
 						var location = filter.transform.root.gameObject.GetComponentInChildren<Location>();

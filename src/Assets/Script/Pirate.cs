@@ -108,10 +108,10 @@ namespace Assets.Script
 					Vector3 pos;
 					Location location;
 					// Eating depends on Hp rather than Hunger; with the defaults, a table is
-					// looked for once Hp is 30 or below.
+					// looked for once Hp is 30 or below and there is a fish or an orange.
 					if (Hp <= EatHungerValue)
 					{
-						if (GameManager.ItemManager.FishCout >= 0 || GameManager.ItemManager.OrangeCount >= 0)
+						if (GameManager.ItemManager.FishCout > 0 || GameManager.ItemManager.OrangeCount > 0)
 						{
 							if (GetTable(out location, out pos))
 							{
@@ -208,7 +208,8 @@ namespace Assets.Script
 			Vector3 endPos;
 			int nodeIndex;
 			// Picks random points inside the grid bounds until one lands on a Land cell; after 10
-			// misses the wander is dropped for this tick.
+			// misses the wander is dropped for this tick. Think stores this coroutine only once its
+			// first step returns, so the field is cleared a frame later.
 			do
 			{
 				endPos = new Vector3(
@@ -217,7 +218,12 @@ namespace Assets.Script
 				Random.Range(bounds.center.z -bounds.extents.z, bounds.center.z + bounds.extents.z));
 				nodeIndex = GameManager.Main.map.Graph.Vector3ToNodeId(endPos);
 				tryCount ++;
-				if (tryCount > 10) yield break;
+				if (tryCount > 10)
+				{
+					yield return null;
+					idleCoroutine = null;
+					yield break;
+				}
 			} while (GameManager.Main.map.Graph.GetNodeTag(nodeIndex) != (int) Tag.Land);
 			if (moveCoroutine != null)
 			{
