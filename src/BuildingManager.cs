@@ -11,10 +11,10 @@ public class BuildingManager
 		buildingList.Add(building);
 	}
 
-	public Location GetBuilding(Func<Location, bool> predict = null)
+	public Location GetBuilding(Func<Location, bool> predicate = null)
 	{
 		// With no predicate this always returns null rather than the first building.
-		return buildingList.FirstOrDefault(location => predict != null && predict(location));
+		return buildingList.FirstOrDefault(location => predicate != null && predicate(location));
 	}
 
 	public void RemoveBuilding(Location building)

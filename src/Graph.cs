@@ -366,7 +366,7 @@ public class Graph
 		return path;
 	}
 
-	public bool HasNearNode(Func<Node, bool> predict, Vector3 endPos)
+	public bool HasNearNode(Func<Node, bool> predicate, Vector3 endPos)
 	{
 		var endId = Vector3ToNodeId(endPos);
 		int x, z;
@@ -383,7 +383,7 @@ public class Graph
 			{
 				continue;
 			}
-			if (predict(Nodes[index]))
+			if (predicate(Nodes[index]))
 			{
 				return true;
 			}
@@ -391,7 +391,7 @@ public class Graph
 		return false;
 	}
 
-	public Vector3 GetNearNode(Func<Node, bool> predict, Vector3 endPos)
+	public Vector3 GetNearNode(Func<Node, bool> predicate, Vector3 endPos)
 	{
 		var endId = Vector3ToNodeId(endPos);
 		int x, z;
@@ -408,7 +408,7 @@ public class Graph
 			{
 				continue;
 			}
-			if (predict(Nodes[index]))
+			if (predicate(Nodes[index]))
 			{
 				return GetNodePos(index);
 			}

@@ -16,7 +16,7 @@ public class ItemCount: MonoBehaviour
     /// </summary>
     private void Update()
     {
-        fishCount = GameManager.ItemManager.FishCout;
+        fishCount = GameManager.ItemManager.FishCount;
         orangeCount = GameManager.ItemManager.OrangeCount;
         woodCount = GameManager.ItemManager.WoodCount;
 

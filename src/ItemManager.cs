@@ -3,7 +3,7 @@ public class ItemManager
 {
     public ItemManager()
     {
-        FishCout = 0;
+        FishCount = 0;
         OrangeCount = 0;
         WoodCount = 0;
     }
@@ -13,7 +13,7 @@ public class ItemManager
     /// The first time fish reach five or more, the "baby" prefab is spawned; HasBaby blocks any
     /// later spawn.
     /// </summary>
-    public int FishCout
+    public int FishCount
     {
         get
         {
@@ -35,14 +35,14 @@ public class ItemManager
 
     public void Gain(Resource res)
     {
-        FishCout += res.Fish;
+        FishCount += res.Fish;
         OrangeCount +=  res.Orange;
         WoodCount += res.Wood;
     }
 
     public void Consume(Resource res)
     {
-        FishCout -= res.Fish;
+        FishCount -= res.Fish;
         OrangeCount -= res.Orange;
         WoodCount -= res.Wood;
     }
@@ -52,7 +52,7 @@ public class ItemManager
     /// </summary>
     public bool TryConsume(Resource res)
     {
-        return !(FishCout < res.Fish || OrangeCount < res.Orange || WoodCount < res.Wood);
+        return !(FishCount < res.Fish || OrangeCount < res.Orange || WoodCount < res.Wood);
     }
 
 

@@ -162,7 +162,7 @@ public class Location : MonoBehaviour
     public void InteractComplete()
     {
         State = LocationState.Done;
-        RetriveRes();
+        RetrieveRes();
 
         if (InteractLimit)
         {
@@ -186,9 +186,9 @@ public class Location : MonoBehaviour
                 InteractingPirate.Hp += GameManager.Main.OrangeRecoverValue;
                 InteractingPirate.PlayOrange(-1);
             }
-            else if (GameManager.ItemManager.FishCout > 0)
+            else if (GameManager.ItemManager.FishCount > 0)
             {
-                GameManager.ItemManager.FishCout--;
+                GameManager.ItemManager.FishCount--;
                 InteractingPirate.Hp += GameManager.Main.FishRecoverValue;
                 InteractingPirate.PlayFish(-1);
             }
@@ -197,7 +197,7 @@ public class Location : MonoBehaviour
         Debug.Log("Location.InteractComplete");
     }
 
-    void RetriveRes()
+    void RetrieveRes()
     {
         Resource gainRes = GainRes;
         if (StageTime.Length > 0 && CurStage > 0)
@@ -206,7 +206,7 @@ public class Location : MonoBehaviour
             gainRes = StageGainRes[CurStage-1];
         }
 
-        GameManager.ItemManager.FishCout += gainRes.Fish;
+        GameManager.ItemManager.FishCount += gainRes.Fish;
         GameManager.ItemManager.OrangeCount += gainRes.Orange;
         GameManager.ItemManager.WoodCount += gainRes.Wood;
         InteractingPirate.PlayFish(gainRes.Fish);

@@ -155,7 +155,7 @@ public class Main : MonoBehaviour
                             {
                                 SetCursor(OrangeCursor);
                             }
-                            else if (GameManager.ItemManager.FishCout > 0)
+                            else if (GameManager.ItemManager.FishCount > 0)
                             {
                                 SetCursor(FishCursor);
                             }
@@ -292,10 +292,10 @@ public class Main : MonoBehaviour
                     }
                     int nodeId = map.Graph.Vector3ToNodeId(hit.point);
                     Vector3 pos = map.Graph.GetNodePos(nodeId);
-                    float distant = (hit.point - pos).magnitude;
+                    float distance = (hit.point - pos).magnitude;
                     // A hit more than one unit from its node centre is logged with the grid maths;
                     // x and z are the cell indices the point rounds to.
-                    if (distant > 1)
+                    if (distance > 1)
                     {
                         Vector3 hitOffset = hit.point - map.Graph.InitialPos;
                         Vector3 offset = hitOffset + new Vector3(Graph.CellX / 2, 0, Graph.CellZ / 2);

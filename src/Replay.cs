@@ -8,7 +8,7 @@ public class Replay : MonoBehaviour
 	{
 		// The counters are static, so they outlive the scene load and must be zeroed by hand.
 		SceneManager.LoadScene("test2");
-		GameManager.ItemManager.FishCout = 0;
+		GameManager.ItemManager.FishCount = 0;
 		GameManager.ItemManager.OrangeCount = 0;
 		GameManager.ItemManager.WoodCount = 0;
 		GameManager.ItemManager.HasBaby = false;

@@ -8,26 +8,26 @@ public class Weather : MonoBehaviour
 	public GameObject Rain;
 	public GameObject thunder;
 
-	private Coroutine lightCorutine;
+	private Coroutine lightCoroutine;
 	public void Night()
 	{
 		Rain.SetActive(true);
 		// Stops the previous fade first so two fades never fight over the intensity.
-		if (lightCorutine != null)
+		if (lightCoroutine != null)
 		{
-			StopCoroutine(lightCorutine);
+			StopCoroutine(lightCoroutine);
 		}
-		lightCorutine = StartCoroutine(LightChange());
+		lightCoroutine = StartCoroutine(LightChange());
 	}
 
 	public void Day()
 	{
 		Rain.SetActive(false);
-		if (lightCorutine != null)
+		if (lightCoroutine != null)
 		{
-			StopCoroutine(lightCorutine);
+			StopCoroutine(lightCoroutine);
 		}
-		lightCorutine = StartCoroutine(LightChange());
+		lightCoroutine = StartCoroutine(LightChange());
 	}
 
 	IEnumerator LightChange()

@@ -165,14 +165,14 @@ public class JobTests : GameTest
             pirate.Hp = 0;
         }
         Do("wait 2.1");
-        Items.FishCout = 5;
+        Items.FishCount = 5;
         Items.OrangeCount = 2;
         Items.WoodCount = 3;
         Do("send ReplayButton Re");
-        Assert.Equal((0, 0, 0, false), (Items.FishCout, Items.OrangeCount, Items.WoodCount, Items.HasBaby));
+        Assert.Equal((0, 0, 0, false), (Items.FishCount, Items.OrangeCount, Items.WoodCount, Items.HasBaby));
         Assert.Null(GameObject.Find("EndScreen"));
         Assert.Equal(2, Find<Pirate>().Length);
-        Items.FishCout = 5;
+        Items.FishCount = 5;
         Assert.Single(Find<Pirate>(), p => p.name.Contains("baby"));
     }
 
@@ -180,7 +180,7 @@ public class JobTests : GameTest
     public void TheHudShowsTheCounts()
     {
         Items.WoodCount = 3;
-        Items.FishCout = 1;
+        Items.FishCount = 1;
         Do("wait 0.02");
         Assert.Equal(":3", GameObject.Find("WoodLabel").GetComponent<UnityEngine.UI.Text>().text);
         Assert.Equal(":1", GameObject.Find("FishLabel").GetComponent<UnityEngine.UI.Text>().text);
@@ -190,9 +190,9 @@ public class JobTests : GameTest
     [Fact]
     public void FiveFishBringOneBabyThatOnlyWanders()
     {
-        Items.FishCout = 5;
-        Items.FishCout = 4;
-        Items.FishCout = 6;
+        Items.FishCount = 5;
+        Items.FishCount = 4;
+        Items.FishCount = 6;
         var baby = Find<Pirate>().Single(p => p.name == "baby(Clone)");
         var start = baby.transform.position;
         Do("mouse 0 4", "up", "wait 3");

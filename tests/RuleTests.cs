@@ -84,7 +84,7 @@ public class RuleTests : GameTest
         Assert.True(Items.TryConsume(new Resource { Wood = 2 }));
         Assert.False(Items.TryConsume(new Resource { Wood = 2, Fish = 1 }));
         Items.Consume(new Resource { Wood = 2, Fish = 1 });
-        Assert.Equal((0, -1), (Items.WoodCount, Items.FishCout));
+        Assert.Equal((0, -1), (Items.WoodCount, Items.FishCount));
     }
 
     [Fact]
@@ -152,7 +152,7 @@ public class RuleTests : GameTest
     public void ATableShowsAndFeedsOrangesBeforeFish()
     {
         Built(2, 2, 2);
-        Items.FishCout = 1;
+        Items.FishCount = 1;
         Items.OrangeCount = 1;
         Do("mouse 2 2");
         Assert.Same(Main.OrangeCursor, Cursor.current);
@@ -161,7 +161,7 @@ public class RuleTests : GameTest
         Assert.Same(Main.FishCursor, Cursor.current);
         var pirate = PirateNamed("Pirate2");
         pirate.Hp = 30;
-        Assert.True(Until(() => Items.FishCout == 0));
+        Assert.True(Until(() => Items.FishCount == 0));
         Assert.InRange(pirate.Hp, 51, 60);
         Assert.Equal("-1", pirate.FishAnim.GetComponentInChildren<UnityEngine.UI.Text>().text);
     }

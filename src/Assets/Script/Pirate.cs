@@ -111,7 +111,7 @@ namespace Assets.Script
 					// looked for once Hp is 30 or below and there is a fish or an orange.
 					if (Hp <= EatHungerValue)
 					{
-						if (GameManager.ItemManager.FishCout > 0 || GameManager.ItemManager.OrangeCount > 0)
+						if (GameManager.ItemManager.FishCount > 0 || GameManager.ItemManager.OrangeCount > 0)
 						{
 							if (GetTable(out location, out pos))
 							{
