@@ -117,33 +117,33 @@ public class Graph
 		foreach (var n in Nodes)
 		{
 			var p1 = GetNodePos(n.NodeId);
-			var ss = new GUIStyle();
+			var style = new GUIStyle();
 			switch (n.Tag)
 			{
 				case (int)NodeTag.Obstacle:
 				{
-					ss.normal.textColor = Color.red;
-					ss.fontStyle = FontStyle.Italic;
-					ss.fontSize = 20;
+					style.normal.textColor = Color.red;
+					style.fontStyle = FontStyle.Italic;
+					style.fontSize = 20;
 				}
 					break;
 				case (int)NodeTag.Walkable:
 				{
-					ss.fontStyle = FontStyle.Bold;
-					ss.fontSize = 20;
+					style.fontStyle = FontStyle.Bold;
+					style.fontSize = 20;
 				}
 					break;
 				case (int)NodeTag.JustCheck:
 				{
-					ss.fontStyle = FontStyle.Normal;
-					ss.fontSize = 10;
+					style.fontStyle = FontStyle.Normal;
+					style.fontSize = 10;
 				}
 					break;
 				case (int)NodeTag.Destination:
 				{
-					ss.normal.textColor = Color.blue;
-					ss.fontStyle = FontStyle.BoldAndItalic;
-					ss.fontSize = 20;
+					style.normal.textColor = Color.blue;
+					style.fontStyle = FontStyle.BoldAndItalic;
+					style.fontSize = 20;
 				}
 					break;
 			}

@@ -176,9 +176,9 @@ public class Main : MonoBehaviour
                 if (Input.GetMouseButtonUp(1))
                 {
                     OperationMode = OperationMode.None;
-                    foreach (BuildingSelectEffect mus in menu)
+                    foreach (BuildingSelectEffect entry in menu)
                     {
-                        mus.Refresh(false);
+                        entry.Refresh(false);
                     }
                     Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
                     Destroy(BuildingBuilding);
@@ -274,9 +274,9 @@ public class Main : MonoBehaviour
                     if (!GameManager.ItemManager.TryConsume(lo.BuildRes))
                     {
                         OperationMode = OperationMode.None;
-                        foreach (BuildingSelectEffect mus in menu)
+                        foreach (BuildingSelectEffect entry in menu)
                         {
-                            mus.Refresh(false);
+                            entry.Refresh(false);
                         }
                         Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
                         Destroy(BuildingBuilding);
@@ -367,9 +367,9 @@ public class Main : MonoBehaviour
 
             // The preview stays hidden until the cursor reaches a valid spot.
             BuildingBuilding.SetActive(false);
-            foreach (BuildingSelectEffect mus in menu)
+            foreach (BuildingSelectEffect entry in menu)
             {
-                mus.Refresh(false);
+                entry.Refresh(false);
             }
 
             // Highlights a menu entry for the chosen building; the mapping is not one-to-one, and

@@ -8,9 +8,8 @@ namespace Assets
         {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             // The layer name becomes a single-bit mask, and the ray is capped at 1000 units.
-            int layerMask = LayerMask.NameToLayer(layer);
-            if (!Physics.Raycast
-                (ray, out hit, 1000, 1 << layerMask))
+            int layerIndex = LayerMask.NameToLayer(layer);
+            if (!Physics.Raycast(ray, out hit, 1000, 1 << layerIndex))
             {
                 return false;
             }

@@ -88,7 +88,7 @@ namespace Assets.Script
 			// into a default Bounds would always include the origin.
 			var b = new Bounds();
 			Log.Debug("filter count = {0}", filters.Count());
-			var flag = true;
+			var isFirst = true;
 			foreach (var filter in filters)
 			{
 				if (filter.GetComponent<Renderer>() != null && filter.GetComponent<Renderer>().enabled)
@@ -105,9 +105,9 @@ namespace Assets.Script
 					var bounds = filter.sharedMesh.bounds;
 					var matrix = filter.gameObject.transform.localToWorldMatrix;
 					var bb = new Bounds(matrix.MultiplyPoint(bounds.center), matrix.MultiplyVector(bounds.size));
-					if (!flag) b.Encapsulate(bb);
+					if (!isFirst) b.Encapsulate(bb);
 					else b = bb;
-					flag = false;
+					isFirst = false;
 				}
 			}
 			Log.Debug("bounds = {0}", b);
