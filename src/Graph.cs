@@ -63,8 +63,8 @@ public class Graph
 	{
 		// The grid spans half a cell beyond the first and last node centres, matching how
 		// Vector3ToNodeId rounds.
-		return pos.x > InitialPos.x - CellX * 0.5f && pos.x < InitialPos.x + Graph.CellX * (CellXNum - 1 + 0.5f)
-			   && pos.z > InitialPos.z - CellZ * 0.5f && pos.z < InitialPos.z + Graph.CellZ * (CellZNum - 1 + 0.5f);
+		return pos.x > InitialPos.x - CellX * 0.5f && pos.x < InitialPos.x + CellX * (CellXNum - 1 + 0.5f)
+			   && pos.z > InitialPos.z - CellZ * 0.5f && pos.z < InitialPos.z + CellZ * (CellZNum - 1 + 0.5f);
 	}
 
 	public void ClearLinks()
@@ -299,10 +299,7 @@ public class Graph
 		{
 			// This picks the open node with the lowest f by sorting the whole open set each step,
 			// so it grows slower as the open set grows.
-			var current = openList.OrderBy(n =>
-			 {
-				 return f[n];
-			 }).FirstOrDefault();
+			var current = openList.OrderBy(n => f[n]).FirstOrDefault();
 			openList.Remove(current);
 			if (current == to)
 			{

@@ -90,7 +90,7 @@ public class Location : MonoBehaviour
         {
             // Removed at once so it is gone this frame; the field is cleared so Update stops
             // moving it.
-            DestroyImmediate(BuildingEffect.gameObject,true);
+            DestroyImmediate(BuildingEffect,true);
             BuildingEffect = null;
         }
 
@@ -108,18 +108,17 @@ public class Location : MonoBehaviour
         // A fishing spot removes every active land object standing on its own node.
         if (gameObject.name.Contains("FishingRod"))
         {
-            foreach (var item in FindObjectsOfType(typeof(GameObject)))
+            foreach (GameObject obj in FindObjectsOfType(typeof(GameObject)))
             {
-                var obj = item as GameObject;
                 if(!obj.activeSelf)
                 {
                     continue;
                 }
                 if(obj.layer == LayerMask.NameToLayer("Land"))
                 {
-                    if(GameManager.Main.map.Graph.Vector3ToNodeId(obj.gameObject.transform.position) == NodeId)
+                    if(GameManager.Main.map.Graph.Vector3ToNodeId(obj.transform.position) == NodeId)
                     {
-                        DestroyImmediate(obj.gameObject, true);
+                        DestroyImmediate(obj, true);
                     }
                 }
             }

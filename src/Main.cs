@@ -180,7 +180,7 @@ public class Main : MonoBehaviour
                     {
                         entry.Refresh(false);
                     }
-                    Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
+                    Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect);
                     Destroy(BuildingBuilding);
                     return;
                 }
@@ -278,7 +278,7 @@ public class Main : MonoBehaviour
                         {
                             entry.Refresh(false);
                         }
-                        Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
+                        Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect);
                         Destroy(BuildingBuilding);
                     }
                 }
@@ -352,7 +352,7 @@ public class Main : MonoBehaviour
         // A preview left from an earlier choice goes with its effect.
         if (OperationMode == OperationMode.Building)
         {
-            Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
+            Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect);
             Destroy(BuildingBuilding);
         }
         BuildingBuilding = Instantiate(Resources.Load<GameObject>(path));
@@ -406,7 +406,7 @@ public class Main : MonoBehaviour
             }, 1));
 
             OperationMode = OperationMode.None;
-            Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect.gameObject);
+            Destroy(BuildingBuilding.GetComponent<Location>().BuildingEffect);
             Destroy(BuildingBuilding);
         }
 

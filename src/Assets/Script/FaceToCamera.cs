@@ -10,7 +10,7 @@ namespace Assets.Script
         {
             // Rotation taking local up onto Normal, applied after the camera's rotation every
             // frame.
-            direction = Quaternion.FromToRotation(new Vector3(0, 1, 0), Normal); ;
+            direction = Quaternion.FromToRotation(new Vector3(0, 1, 0), Normal);
             m_Camera = Camera.main;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using UnityEngine;
 
 namespace Assets.Script
@@ -87,7 +86,7 @@ namespace Assets.Script
 			// The bounds start empty and are replaced by the first Nav mesh, because encapsulating
 			// into a default Bounds would always include the origin.
 			var b = new Bounds();
-			Log.Debug("filter count = {0}", filters.Count());
+			Log.Debug("filter count = {0}", filters.Length);
 			var isFirst = true;
 			foreach (var filter in filters)
 			{

@@ -12,7 +12,6 @@ namespace Assets.Script
 		}
 
 		public static void DrawLine(Vector3 p1, Vector3 p2, float width)
-
 		{
 			var count = Mathf.CeilToInt(width);
 			// Width 1 or less draws one line; otherwise count lines are spread across one unit,
