@@ -17,7 +17,7 @@ public class Graph
 
 		public Node(int id)
 		{
-			Tag = 0;
+			Tag = (int)NodeTag.Obstacle;
 			NodeId = id;
 			Edges = new List<Edge>();
 		}
@@ -92,10 +92,10 @@ public class Graph
 
 	public int GetNodeTag(int nodeIndex)
 	{
-		// Out-of-range indices read as tag 0 instead of throwing.
+		// Out-of-range indices read as Obstacle instead of throwing.
 		if (nodeIndex < 0 || nodeIndex >= Nodes.Length)
 		{
-			return 0;
+			return (int)NodeTag.Obstacle;
 		}
 		return Nodes[nodeIndex].Tag;
 	}

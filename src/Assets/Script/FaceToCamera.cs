@@ -3,14 +3,14 @@ namespace Assets.Script
 {
     public class FaceToCamera : MonoBehaviour
     {
-        public Vector3 Normal = new Vector3(0, 1, 0);
+        public Vector3 Normal = Vector3.up;
         Camera m_Camera;
         Quaternion direction;
         void Start()
         {
             // Rotation taking local up onto Normal, applied after the camera's rotation every
             // frame.
-            direction = Quaternion.FromToRotation(new Vector3(0, 1, 0), Normal);
+            direction = Quaternion.FromToRotation(Vector3.up, Normal);
             m_Camera = Camera.main;
         }
 
