@@ -3,7 +3,7 @@ using Assets.Script;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test for each job in shared/jobs.md, played through the example's commands.</summary>
+/// <summary>One test for each thing the game does, played through the example's commands.</summary>
 public class JobTests : GameTest
 {
     [Fact]

@@ -3,7 +3,7 @@ using Assets.Script;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+/// <summary>The rules, branches and error paths that the game rests on.</summary>
 public class GraphTests
 {
     /// <summary>A 3 by 3 grid at the origin, all walkable but the given water cells, linked as the map links it.</summary>
