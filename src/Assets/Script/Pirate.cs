@@ -412,7 +412,7 @@ namespace Assets.Script
 				text = value.ToString();
 			WoodAnim.GetComponentInChildren<Text>().text = text;
 			WoodAnim.SetActive(true);
-			StartCoroutine(DelayDeactive(WoodAnim, PlayAnimTime));
+			StartCoroutine(DelayDeactivate(WoodAnim, PlayAnimTime));
 		}
 
 		public void PlayOrange(int value)
@@ -427,7 +427,7 @@ namespace Assets.Script
 				text = value.ToString();
 			OrangeAnim.GetComponentInChildren<Text>().text = text;
 			OrangeAnim.SetActive(true);
-			StartCoroutine(DelayDeactive(OrangeAnim, PlayAnimTime));
+			StartCoroutine(DelayDeactivate(OrangeAnim, PlayAnimTime));
 		}
 
 		public void PlayFish(int value)
@@ -442,10 +442,10 @@ namespace Assets.Script
 				text = value.ToString();
 			FishAnim.GetComponentInChildren<Text>().text = text;
 			FishAnim.SetActive(true);
-			StartCoroutine(DelayDeactive(FishAnim, PlayAnimTime));
+			StartCoroutine(DelayDeactivate(FishAnim, PlayAnimTime));
 		}
 
-		IEnumerator DelayDeactive(GameObject go, float time)
+		IEnumerator DelayDeactivate(GameObject go, float time)
 		{
 			yield return new WaitForSeconds(time);
 			go.SetActive(false);
