@@ -110,10 +110,6 @@ public class Location : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsOfType(typeof(GameObject)))
             {
-                if(!obj.activeSelf)
-                {
-                    continue;
-                }
                 if(obj.layer == LayerMask.NameToLayer("Land"))
                 {
                     if(GameManager.Main.map.Graph.Vector3ToNodeId(obj.transform.position) == NodeId)
